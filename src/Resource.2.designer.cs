@@ -1,0 +1,15 @@
+#pragma warning disable 1591
+
+namespace DalviLin {
+	public partial class Resource {
+		public partial class Color {
+			static Color() {
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Color() {
+			}
+		}
+	}
+}
+#pragma warning restore 1591
