@@ -44,6 +44,9 @@ public partial class App : Application
     protected override void OnResume()
 	{
 		base.OnResume();
+
+        // MainHeadlinesPage restarts the timer and, after a long sleep, scrolls to the top.
+        WeakReferenceMessenger.Default.Send(new Resume());
 	}
 
     protected override void OnStart()

@@ -22,7 +22,7 @@ public class DRFetchDR
 	{
 		if (!_connectivity.IsConnected)
 		{
-			await Shell.Current.DisplayAlert("No connectivity!", "Please check internet and try again.", "OK");
+			await Application.Current.MainPage.DisplayAlert("No connectivity!", "Please check internet and try again.", "OK");
 			return null;
 		}
 
@@ -71,7 +71,7 @@ public class DRFetchDR
 			Console.WriteLine("<<< GetDR : TaskCanceledExceptions >>>");
 			if (cts.Token.IsCancellationRequested)
 			{
-				await Shell.Current.DisplayAlert("Get Timeout", "Please check internet and try again.", "OK");
+				await Application.Current.MainPage.DisplayAlert("Get Timeout", "Please check internet and try again.", "OK");
 				return null;
 			}
 			else
@@ -101,7 +101,7 @@ public class DRFetchDR
 			{
 				Console.WriteLine($"<<<  GetFromUrlAsync : Second try : {e.Message}, {i} >>>");
 				await Task.Delay(1000);
-				await Shell.Current.DisplayAlert("Host not found.", "Please check internet and try again.", "OK");
+				await Application.Current.MainPage.DisplayAlert("Host not found.", "Please check internet and try again.", "OK");
 			}
 		}
 
@@ -132,7 +132,7 @@ public class DRFetchDR
 
 		StringBuilder imageUrl = new StringBuilder();
 
-		imageUrl.Append("https://cdn.eproof.com/1x1_gs.gif?s=1");
+		imageUrl.Append(DRVariables.OnSite("https://cdn.eproof.com/1x1_gs.gif?s=1"));
 		imageUrl.Append($"&ui={EProofID}");
 		imageUrl.Append("&fp=");
 		imageUrl.Append($"&rfr={HttpUtility.UrlEncode(DeviceInfo.Platform.ToString())}");
@@ -147,6 +147,6 @@ public class DRFetchDR
 
 	public async Task Granite3PageView()
 	{
-		var g = await GetFromUrlAsync("https://www.newsdesk.example/204.png");
+		var g = await GetFromUrlAsync(DRVariables.OnSite("https://www.newsdesk.example/204.png"));
 	}
 }

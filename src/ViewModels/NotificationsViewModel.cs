@@ -161,7 +161,7 @@ public partial class NotificationsViewModel : BaseViewModel
       {
         await MainThread.InvokeOnMainThreadAsync(async () =>
         {
-          await Shell.Current.DisplayAlert("Get Timeout", "Please check internet and try again.", "OK");
+          await Application.Current.MainPage.DisplayAlert("Get Timeout", "Please check internet and try again.", "OK");
         });
       }
     }

@@ -82,7 +82,7 @@ public partial class MainHeadlinesPage : ContentPage, IPageWithTappableElements
 		});
 
 		// subscribe notification when there are no notification settings.
-		if (!string.IsNullOrEmpty(Preferences.Get("virginSwitch", string.Empty)))
+		if (string.IsNullOrEmpty(Preferences.Get("virginSwitch", string.Empty)))
 		{
 			bool bSwitch_notifications_siren = Preferences.Get(DRVariables.switch_notifications_siren, false);
 			bool bSwitch_notifications_banner = Preferences.Get(DRVariables.switch_notifications_banner, false);
@@ -316,7 +316,7 @@ public partial class MainHeadlinesPage : ContentPage, IPageWithTappableElements
 	{
         // Create URL
         var builder = new System.Text.StringBuilder();
-		builder.Append("https://cdn.eproof.com/1x1_cc.gif?s=1");														// EProof
+		builder.Append(DRVariables.OnSite("https://cdn.eproof.com/1x1_cc.gif?s=1"));														// EProof
 		builder.Append($"&t={HttpUtility.UrlEncode(label)}");															// Link Text : タイトルに関して URLエンコード
 		builder.Append($"&l={HttpUtility.UrlEncode(href)}");															// Link URL : URLに関して URLエンコード
 		builder.Append("&pp=drapp");                                                                                    // 媒体シリアル

@@ -1,0 +1,9 @@
+namespace DalviLin.Views;
+
+public partial class DRActivityIndicator : ContentView
+{
+    public DRActivityIndicator()
+    {
+        InitializeComponent();
+    }
+}
