@@ -115,6 +115,7 @@ sealed class Screen(TextWriter output)
 			touchables.Add(action);
 			return $"[{touchables.Count}] ";
 		}
+		string Press(View button) => button.IsEnabled ? Touch(() => ((IButton)button).Clicked()) : "";
 		string TapOf(View view) =>
 			view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap
 				? Touch(() => sendTapped.Invoke(tap, [view, null]))
@@ -139,10 +140,10 @@ sealed class Screen(TextWriter output)
 				output.WriteLine($"{indent}{TapOf(image)}image {Source(image.Source)} {image.WidthRequest:0.##}x{image.HeightRequest:0.##}");
 				return;
 			case ImageButton button:
-				output.WriteLine($"{indent}{Touch(() => ((IButton)button).Clicked())}button {Source(button.Source)}{(button.IsEnabled ? "" : " (disabled)")}");
+				output.WriteLine($"{indent}{Press(button)}button {Source(button.Source)}{(button.IsEnabled ? "" : " (disabled)")}");
 				return;
 			case Button button:
-				output.WriteLine($"{indent}{Touch(() => ((IButton)button).Clicked())}button \"{button.Text}\"{(button.IsEnabled ? "" : " (disabled)")}");
+				output.WriteLine($"{indent}{Press(button)}button \"{button.Text}\"{(button.IsEnabled ? "" : " (disabled)")}");
 				return;
 			case Switch toggle:
 				string state = (toggle.IsToggled ? "on" : "off") + (toggle.IsEnabled ? "" : " (disabled)");
