@@ -33,6 +33,17 @@ public static class DRVariables
     /// </summary>
     public static readonly string url_sns_service = Environment.GetEnvironmentVariable("DALVILIN_SNS_URL");
 
+    /// <summary>
+    /// Amazon SNS: the push platform application of each platform (GCM for Android, APNS for
+    /// iOS), and the push topics, which are named after the end of sns_arn.
+    /// </summary>
+    public static readonly string sns_arn = "arn:aws:sns:us-east-1:123456789012:";
+    public static readonly string sns_platformApplicationArn_android = sns_arn + "app/GCM/DalviLin";
+    public static readonly string sns_platformApplicationArn_iOS = sns_arn + "app/APNS/DalviLin";
+    public static readonly string sns_topicArn_sirens = sns_arn + "sirens";
+    public static readonly string sns_topicArn_banners = sns_arn + "banners";
+    public static readonly string sns_topicArn_highlighted = sns_arn + "highlighted";
+
     public static readonly string preference_ResumeReload_TimeStamp_Key = "preference_ResumeReload_TimeStamp_Key";
     public static readonly string preference_deviceToken = "deviceToken";
     public static readonly string preference_EndpointArn = "EndpointArn";

@@ -58,7 +58,6 @@ public partial class SettingsPage : ContentPage
 
     #region -------------------- Push topics on SNS --------------------
 
-    const string snsArnPrefix = "arn:aws:sns:us-east-1:123456789012:";
     /// <summary>
     /// The subscriptions this device holds, comma separated, so that they can be ended.
     /// </summary>
@@ -66,9 +65,9 @@ public partial class SettingsPage : ContentPage
 
     static readonly Dictionary<string, string> switchTopics = new()
     {
-        [DRVariables.switch_notifications_siren] = "sirens",
-        [DRVariables.switch_notifications_banner] = "banners",
-        [DRVariables.switch_notifications_highlighted] = "highlighted",
+        [DRVariables.switch_notifications_siren] = DRVariables.sns_topicArn_sirens,
+        [DRVariables.switch_notifications_banner] = DRVariables.sns_topicArn_banners,
+        [DRVariables.switch_notifications_highlighted] = DRVariables.sns_topicArn_highlighted,
     };
 
     /// <summary>
@@ -85,14 +84,13 @@ public partial class SettingsPage : ContentPage
         return new AmazonSimpleNotificationServiceClient(config);
     }
 
-    static string PlatformApplicationArn() =>
-        snsArnPrefix + (DeviceInfo.Platform == DevicePlatform.Android ? "app/GCM/DalviLin" : "app/APNS/DalviLin");
-
     static async Task CreateEndPoint(IAmazonSimpleNotificationService sns, string deviceToken)
     {
         var response = await sns.CreatePlatformEndpointAsync(new CreatePlatformEndpointRequest
         {
-            PlatformApplicationArn = PlatformApplicationArn(),
+            PlatformApplicationArn = DeviceInfo.Platform == DevicePlatform.Android
+                ? DRVariables.sns_platformApplicationArn_android
+                : DRVariables.sns_platformApplicationArn_iOS,
             Token = deviceToken
         });
         Preferences.Set(DRVariables.preference_EndpointArn, response.EndpointArn);
@@ -155,15 +153,15 @@ public partial class SettingsPage : ContentPage
         if (string.IsNullOrEmpty(endpointArn))
             endpointArn = Preferences.Get(DRVariables.preference_EndpointArn, string.Empty);
 
-        IEnumerable<string> topics = string.IsNullOrEmpty(topic)
+        IEnumerable<string> topicArns = string.IsNullOrEmpty(topic)
             ? switchTopics.Where(s => Preferences.Get(s.Key, false)).Select(s => s.Value)
-            : [topic];
+            : [DRVariables.sns_arn + topic];
         try
         {
             using var sns = CreateSnsClient();
             var subscriptionArns = StoredSubscriptionArns();
-            foreach (var name in topics)
-                subscriptionArns.Add((await sns.SubscribeAsync(new SubscribeRequest(snsArnPrefix + name, "application", endpointArn))).SubscriptionArn);
+            foreach (var topicArn in topicArns)
+                subscriptionArns.Add((await sns.SubscribeAsync(new SubscribeRequest(topicArn, "application", endpointArn))).SubscriptionArn);
             Preferences.Set(preference_SubscriptionArns, string.Join(",", subscriptionArns.Distinct()));
         }
         catch (Exception ex)

@@ -198,18 +198,36 @@ public class JobTests
         phone.WaitUntil(() => Topics().SequenceEqual(["sirens"]));
         phone.Run("tap 3");
         phone.WaitUntil(() => Topics().SequenceEqual(["highlighted", "sirens"]));
+        phone.Run("tap 1", "wait 0.5", "tap 3");
+        phone.WaitUntil(() => Topics().Count == 0);
         Assert.Equal("nolonger", phone.Device.OnUi(() => Preferences.Get("virginSwitch", "")));
 
         Assert.Contains("theme Dark", phone.Run("tap 4", "show"));
         phone.Run("back", "back");
         Assert.Contains("status bar #000000", phone.Show());
 
+        // A later launch leaves a user who switched every topic off without subscriptions.
+        phone.Dispose();
+        using (var relaunched = new Phone(dataFolder: phone.DataFolder))
+        {
+            relaunched.ShowWhen("Web Version");
+            relaunched.Run("wait 2");
+            Assert.Empty(Topics());
+        }
+    }
+
+    [Fact]
+    public void Settings_WithoutAnEndpointThePushSwitchesAreDisabled()
+    {
+        using var phone = new Phone();
+        string page = phone.ShowWhen("Web Version");
+
         // Without an endpoint the push switches cannot be used, and the heading says why.
         phone.Device.OnUi(() => { Preferences.Remove("EndpointArn"); return true; });
         phone.Run($"tap {Number(page, "button_notifications_off.png")}");
         phone.Run($"tap {Number(phone.ShowWhen("Urgent Headlines"), "button_settings.png")}");
         AssertInOrder(phone.ShowWhen("Dark mode"), "Notifications If you can't get these notification toggles to stay on",
-            "switch on (disabled)", "switch off (disabled)", "switch on (disabled)", "[1] switch on");
+            "switch off (disabled)", "switch off (disabled)", "switch off (disabled)", "[1] switch off");
     }
 
     [Fact]

@@ -65,8 +65,13 @@ sealed class Phone : IDisposable
         throw new Xunit.Sdk.XunitException($"the page never showed {text}:\n{Show()}");
     }
 
+    bool off;
+
     public void Dispose()
     {
+        if (off)
+            return;
+        off = true;
         Device.Dispose();
         // The app's process ends with the device: nothing it registered answers the next one.
         WeakReferenceMessenger.Default.Reset();
