@@ -18,9 +18,8 @@ server = subprocess.Popen(["moto_server", "-H", "127.0.0.1", "-p", str(port)],
 
 
 def stop(*_):
+    # The main thread's server.wait() returns once moto_server has ended, and the script with it.
     server.terminate()
-    server.wait()
-    sys.exit(0)
 
 
 signal.signal(signal.SIGTERM, stop)
