@@ -19,7 +19,7 @@ public partial class SettingsPage : ContentPage
         InitializeComponent();
         BindingContext = viewModel;
 
-        // With no endpoint stored there is nothing to subscribe, so the push switches stay as they are.
+        // With no endpoint stored there is nothing to subscribe, so the push switches are disabled.
         bool noEndpoint = string.IsNullOrEmpty(Preferences.Get(DRVariables.preference_EndpointArn, string.Empty));
         if (noEndpoint)
             notificationsHeading.Text = $"Notifications {noEndpointHint}";

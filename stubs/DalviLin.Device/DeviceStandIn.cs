@@ -62,8 +62,10 @@ public sealed class DeviceStandIn : IDisposable
 			services.AddKeyedSingleton<Func<Page, AlertArguments, Task<bool>>>(DisplayAlertServiceKey, (_, _) => device.ShowAlert);
 			var context = device.context = new MauiContext(services.BuildServiceProvider());
 			device.Window = (Window)((IApplication)device.App).CreateWindow(new ActivationState(context));
+			// The window raises DescendantAdded for each element of a subtree added later.
 			device.Window.DescendantAdded += (_, e) => device.Attach(e.Element);
-			device.Attach(device.Window);
+			foreach (var element in device.Window.GetVisualTreeDescendants().OfType<Element>())
+				device.Attach(element);
 			var windowHandler = new WindowHandler();
 			windowHandler.SetMauiContext(context);
 			device.Window.Handler = windowHandler;
@@ -83,21 +85,18 @@ public sealed class DeviceStandIn : IDisposable
 	}
 
 	/// <summary>
-	/// Gives the views that need a platform part theirs: the lists (which scroll only with one)
-	/// and the web view.
+	/// Gives a view that needs a platform part its own: a list (which scrolls only with one) or
+	/// the web view.
 	/// </summary>
-	void Attach(Element element)
+	void Attach(Element view)
 	{
-		foreach (var view in new[] { element }.Concat(element.GetVisualTreeDescendants().OfType<Element>()))
+		if (view is CollectionView list)
 		{
-			if (view is CollectionView list)
-			{
-				screen.Attach(list);
-				Give(list, new ViewPart());
-			}
-			if (view is WebView web)
-				Give(web, new WebViewHandler(screenOutput));
+			screen.Attach(list);
+			Give(list, new ViewPart());
 		}
+		if (view is WebView web)
+			Give(web, new WebViewHandler(screenOutput));
 	}
 
 	void Give(VisualElement view, IViewHandler handler)
