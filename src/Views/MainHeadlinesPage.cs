@@ -43,8 +43,6 @@ public partial class MainHeadlinesPage : ContentPage, IPageWithTappableElements
 		// instance of this page overwrites it.
 		drCollectionView = this.FindByName<CollectionView>("myCollectionView");
 
-		Connectivity.ConnectivityChanged += OnConnectivityChanged;
-
 		if (Preferences.Get(DRVariables.switch_darkMode, false))
             Application.Current.UserAppTheme = AppTheme.Dark;
         else
@@ -104,6 +102,8 @@ public partial class MainHeadlinesPage : ContentPage, IPageWithTappableElements
 	{
 		base.OnAppearing();
 
+		Connectivity.ConnectivityChanged += OnConnectivityChanged;
+
         const string _noInternetConnectionErr = "No Internet Connection";
         const string _pleaseCheckYourInternet = "Please check your internet connection and try again.";
 
@@ -121,9 +121,7 @@ public partial class MainHeadlinesPage : ContentPage, IPageWithTappableElements
 	{
 		base.OnDisappearing();
 
-		// Unsubscribes on every disappearance but the constructor subscribes only once, so after
-		// the first OnDisappearing the page no longer gets connectivity alerts, even when it
-		// reappears.
+		// OnAppearing subscribes again, so connectivity alerts show only while the page shows.
 		Connectivity.ConnectivityChanged -= OnConnectivityChanged;
 
 		try

@@ -265,7 +265,10 @@ public class JobTests
         }
         using (var phone = new Phone(platform: DevicePlatform.iOS))
         {
-            phone.ShowWhen("Web Version");
+            string page = phone.ShowWhen("Web Version");
+            Assert.Contains("ALERT No Internet Connection", phone.Run("offline", "wait 0.3"));
+            // Covered by a column page and shown again, the page still alerts.
+            phone.Run("online", $"tap {Number(page, "\"RIGHT COLUMN\"")}", "wait 0.3", "back", "wait 0.3");
             Assert.Contains("ALERT No Internet Connection", phone.Run("offline", "wait 0.3"));
         }
     }
