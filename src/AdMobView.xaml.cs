@@ -11,11 +11,11 @@ namespace DalviLin
         public static readonly BindableProperty MyHeightProperty = BindableProperty.Create("MyHeightID", typeof(string), typeof(AdMobView), "xx", propertyChanged: MyHeightPropertyChanged);
 
         /// <summary>
-        /// Only updated by the change callback, so setting it directly never reaches the bindable
-        /// property.
+        /// Updated by the change callback and starting at the bindable property's default, so
+        /// setting it directly never reaches the bindable property.
         /// </summary>
-        public string MyAdID { get; set; }
-        public string MyHeight { get; set; }
+        public string MyAdID { get; set; } = (string)MyAdIDProperty.DefaultValue;
+        public string MyHeight { get; set; } = (string)MyHeightProperty.DefaultValue;
 
         /// <summary>
         /// Fires only when the value differs from the current one; a null value would throw on

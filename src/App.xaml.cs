@@ -72,8 +72,10 @@ public partial class App : Application
 
     public void StartTimer()
     {
-        // Guard stops a second OnStart from creating a second timer alongside the first.
-        if (isTimerRunning)
+        // Guard stops a second OnStart from creating a second timer alongside the first. A
+        // callback still running when StopTimer ran may set the flag again, so a stopped timer
+        // (null) is started anew.
+        if (isTimerRunning && checkForTheLatestDRTime != null)
             return;
 
         // A zero due time fires the first reload at once, then every three minutes on a

@@ -22,23 +22,24 @@ namespace DalviLin
     {
 
         public static double initWidth = 0;
-        public static void DRGetAndDisplay()
+        public static Task DRGetAndDisplay()
         {
             // No loading or page-view pixels while the app is asleep.
             if (App.bSleeping == true)
             {
-                return;
+                return Task.CompletedTask;
             }
             ActivityShow();
-            // The spinner is hidden after Parse finishes, whether it succeeded or failed. The two
-            // pixels run in parallel and do not wait on the parse.
-            Task.Run(async () => await DRParsing.Parse()).ContinueWith(t =>
+            // The spinner is hidden after Parse finishes, whether it succeeded or failed, and the
+            // returned task ends then. The two pixels run in parallel and do not wait on the parse.
+            var parsing = Task.Run(async () => await DRParsing.Parse()).ContinueWith(t =>
             {
                 ActivityHide();
             });
             Task.Run(async () => await EProofPageView());
             Task.Run(async () => await Granite3PageView());
 
+            return parsing;
         }
 
         public static void Init()
@@ -48,8 +49,7 @@ namespace DalviLin
                 object o = DRNotificationsPanel.recentDisplayList[e.ItemIndex];
                 int idx = e.ItemIndex;
                 // The row at index 1 is treated as an image ad whose target URL is kept in
-                // StyleId. The row then also falls through to the CellImage check below, so one
-                // tap can open two pages.
+                // StyleId; it opens that URL alone.
                 if (idx.Equals(1))
                 {
                     // Strips the "Uri " prefix from the StyleId text to leave a bare URL.
@@ -67,7 +67,7 @@ namespace DalviLin
                 }
                 // Cell kinds are told apart by the runtime type name. Renaming these cell classes
                 // silently disables tap handling.
-                if (o.GetType().Name.Equals("CellImage"))
+                else if (o.GetType().Name.Equals("CellImage"))
                 {
                     string getThisUrl = ((CellImage)o).Content.Source.ToString();
 
@@ -127,9 +127,7 @@ namespace DalviLin
                         // Device details are joined with "|" separators and URL-encoded into one
                         // query value.
                         var resultsEncoded = HttpUtility.UrlEncode(results.ToString());
-                        // The URL ends with a literal ")" after the encoded value, so that
-                        // character is sent as part of v.
-                        getThisURLString = $"https://archives.newsapp.example/dsp/DRAPP/appSupport.cfm?v={resultsEncoded})";
+                        getThisURLString = $"https://archives.newsapp.example/dsp/DRAPP/appSupport.cfm?v={resultsEncoded}";
                     }
                     else if (getThisString.Equals("SEND NEWS TIPS TO THE EDITORS"))
                     {
@@ -316,11 +314,11 @@ namespace DalviLin
                 }
                 else
                 {
-                    // DRGetAndDisplay only starts background tasks, so the scroll-to-top runs once
-                    // they are queued, not after parsing ends.
+                    // The scroll to top waits for the task DRGetAndDisplay returns, so it runs after
+                    // parsing ends.
                     Task.Run(() =>
                     {
-                        DRGetAndDisplay();
+                        return DRGetAndDisplay();
                     })
                         .ContinueWith(t =>
                         {
@@ -376,12 +374,15 @@ namespace DalviLin
             }
             else if (thisButton.StyleId.Equals("settings"))
             {
-                Device.BeginInvokeOnMainThread(() =>
+                // The settings rows are the last 11; a list with fewer rows (an error) has none, so
+                // there is nothing to scroll to.
+                if (DRNotificationsPanel.recentDisplayList.Count >= 11)
                 {
-                    // Assumes the notification list holds at least 11 rows; with fewer, the index
-                    // is negative and the lambda throws on the main thread.
-                    DRNotificationsPanel.notificationsView.ScrollTo(DRNotificationsPanel.recentDisplayList[DRNotificationsPanel.recentDisplayList.Count - 11], ScrollToPosition.Start, true);
-                });
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DRNotificationsPanel.notificationsView.ScrollTo(DRNotificationsPanel.recentDisplayList[DRNotificationsPanel.recentDisplayList.Count - 11], ScrollToPosition.Start, true);
+                    });
+                }
             }
             else if (thisButton.StyleId.Equals("moreLeft"))
             {

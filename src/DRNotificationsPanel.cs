@@ -366,12 +366,11 @@ namespace DalviLin
                     {
                         string MinutesAgoTime = "";
                         TimeSpan t = TimeSpan.FromMinutes(anchor.MinutesAgo);
-                        // Ages over 60 minutes show as hours and minutes (135 gives "2h 15m");
-                        // exactly 60 still shows "60m". t.Hours is only the hours part of the
-                        // TimeSpan, so whole days are not counted in it.
+                        // Ages over 60 minutes show as hours and minutes (135 gives "2h 15m", 1500
+                        // "25h 0m"); exactly 60 still shows "60m".
                         if (anchor.MinutesAgo > 60)
                         {
-                            MinutesAgoTime = string.Format("{0}h {1}m", t.Hours, t.Minutes);
+                            MinutesAgoTime = string.Format("{0}h {1}m", (int)t.TotalHours, t.Minutes);
                         }
                         else
                         {

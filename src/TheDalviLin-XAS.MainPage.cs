@@ -361,8 +361,8 @@ namespace DalviLin
         #region Overrides
 
         /// <summary>
-        /// Tablets only. When the allocated size differs from the stored one, the page re-reads the
-        /// display and lays out each child directly.
+        /// Tablets only. When the allocated size differs from the stored one, the page lays out each
+        /// child directly at that size.
         /// </summary>
         protected override void OnSizeAllocated(double width, double height)
         {
@@ -372,11 +372,9 @@ namespace DalviLin
             {
                 if ((width != _width) || (height != _height))
                 {
-                    var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
-                    // Display info is in pixels, so dividing by Density converts it to layout
-                    // units. For example, 2048 px / 2.0 = 1024.
-                    var sceenWidth = mainDisplayInfo.Width / mainDisplayInfo.Density;
-                    var screenHeight = mainDisplayInfo.Height / mainDisplayInfo.Density;
+                    // The page's own size, which in split view is less than the display's.
+                    var sceenWidth = width;
+                    var screenHeight = height;
 
                     _width = sceenWidth;
                     _height = screenHeight;
@@ -474,12 +472,12 @@ namespace DalviLin
                     else
                     {
                         // get index for Left margin web version button
-                        if ((prevSec.Equals("main")) && (a.section.Equals("C1R1")))
+                        if ((prevSec == "main") && (a.section == "C1R1"))
                         {
                             DRMenus.colLeftIdx = cellListTemp.Count;
                         }
                         // get index for Center margin web version button
-                        else if ((prevSec.Equals("C1R1")) && (a.section.Equals("C2R1")))
+                        else if ((prevSec == "C1R1") && (a.section == "C2R1"))
                         {
                             // The index points at the square ad added next, which comes before
                             // that column's divider and first item.
@@ -508,7 +506,7 @@ namespace DalviLin
                             });
                         }
                         // get index for Right margin web version button
-                        else if ((prevSec.Equals("C2R1")) && (a.section.Equals("C3R1")))
+                        else if ((prevSec == "C2R1") && (a.section == "C3R1"))
                         {
                             DRMenus.colRightIdx = cellListTemp.Count;
 
@@ -534,7 +532,7 @@ namespace DalviLin
                                 }
                             });
                         }
-                        else if ((prevSec.Equals("C3R1")) && (a.section.Equals("C3R2")))
+                        else if ((prevSec == "C3R1") && (a.section == "C3R2"))
                         {
                             cellListTemp.Add(new CellAd
                             {
@@ -719,18 +717,11 @@ namespace DalviLin
                                 }
                                 else
                                 {
-                                    int x = 0;
-                                    foreach (var subnode in list)
+                                    // Every text node becomes its own span, in document order;
+                                    // text inside a strike element is shown in light gray.
+                                    foreach (var subnode in doc.DocumentNode.Descendants().Where(n => n.NodeType == HtmlNodeType.Text))
                                     {
-                                        x++;
-                                        // The first node in the list is skipped, and every later
-                                        // node becomes its own span. Nodes named strike are shown
-                                        // in light gray.
-                                        if (x == 1)
-                                        {
-                                            continue;
-                                        }
-                                        if (subnode.Name.ToLower().Equals("strike"))
+                                        if (subnode.Ancestors("strike").Any())
                                         {
                                             fs.Spans.Add(new Span
                                             {

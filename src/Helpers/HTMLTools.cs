@@ -54,8 +54,9 @@ namespace DalviLin.Helpers
 
                 // The earlier hr is removed and i steps back so the later hr is compared with its
                 // own successor; in a run of three hr elements split only by br, the last one
-                // remains.
-                if (onlyLineBreaksBetween)
+                // remains. An hr in another container is never reached by the sibling walk, so the
+                // earlier hr then stays.
+                if (onlyLineBreaksBetween && current.ParentElement == next.ParentElement)
                 {
                     current.Remove();
                     hrElements.RemoveAt(i);

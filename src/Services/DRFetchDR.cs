@@ -32,14 +32,14 @@ public class DRFetchDR
 		// and device type apart.
 		Uri urlDRGet = new Uri($"{DRVariables.url_dr_home}?drapp=1&iOS={HttpUtility.UrlEncode(DeviceInfo.Platform.ToString())}&di={HttpUtility.UrlEncode(DeviceInfo.Idiom.ToString())}");
 
-		// This token is never passed to the request, so the timeout branch below only shows its
-		// alert if cancellation was already requested by the one-minute timer.
+		// The request is cancelled after one minute, and the timeout branch below then shows its
+		// alert.
 		CancellationTokenSource cts = new CancellationTokenSource();
 		TimeSpan timeOut = TimeSpan.FromMinutes(1);
 		cts.CancelAfter(timeOut);
 		try
 		{
-			HttpResponseMessage response = await GetFromUrlAsync(urlDRGet.ToString());
+			HttpResponseMessage response = await GetFromUrlAsync(urlDRGet.ToString(), cts.Token);
 			if (response.IsSuccessStatusCode)
 			{
 				drRaw = await response.Content.ReadAsStringAsync();
@@ -87,17 +87,17 @@ public class DRFetchDR
 		return _headlinesHome;
 	}
 
-	public async Task<HttpResponseMessage> GetFromUrlAsync(string url)
+	public async Task<HttpResponseMessage> GetFromUrlAsync(string url, CancellationToken cancellationToken = default)
 	{
-		// Up to three attempts with a one-second pause; the filter lets the third failure
-		// propagate to the caller.
+		// Up to three attempts with a one-second pause; the filter lets the third failure, or a
+		// cancellation, propagate to the caller.
 		for (int i = 1; i <= 3; i++)
 		{
 			try
 			{
-				return await _httpClient.GetAsync(url);
+				return await _httpClient.GetAsync(url, cancellationToken);
 			}
-			catch (Exception e) when (i < 3)
+			catch (Exception e) when (i < 3 && !cancellationToken.IsCancellationRequested)
 			{
 				Console.WriteLine($"<<<  GetFromUrlAsync : Second try : {e.Message}, {i} >>>");
 				await Task.Delay(1000);

@@ -104,7 +104,8 @@ public class DRImageCacheFactory
 	public async Task<DRImageCache> CreateAsync()
 	{
 		// Double-checked locking: the outer check skips the semaphore once built, the inner one
-		// stops two concurrent callers both creating and loading the cache.
+		// stops two concurrent callers both creating and loading the cache. The field is set only
+		// once the file is loaded, so no caller gets a cache still loading.
 		if (_cache is null)
 		{
 			await _lock.WaitAsync();
@@ -112,8 +113,9 @@ public class DRImageCacheFactory
 			{
 				if (_cache is null)
 				{
-					_cache = new DRImageCache(_httpClientFactory.CreateClient());
-					await _cache.LoadCacheFromFileAsync();
+					var cache = new DRImageCache(_httpClientFactory.CreateClient());
+					await cache.LoadCacheFromFileAsync();
+					_cache = cache;
 				}
 			}
 			finally

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace DalviLin.Services;
@@ -41,12 +42,10 @@ public class DRParseRaw
         StringBuilder rawCleaned = new(raw);
 
         // These text replacements run before parsing, so the selectors below see double-quoted ids
-        // and no b, tt or center wrappers. Turning every "'>" into "\">" also changes any other
-        // single-quoted attribute that ends a tag.
+        // and no b, tt or center wrappers.
         rawCleaned.Replace("’", "'")
             .Replace("\r", "").Replace("\n", "")
             .Replace("<div id='", "<div id=\"")
-            .Replace("'>", "\">")
             .Replace("<b>", "").Replace("<B>", "")
             .Replace("</b>", "").Replace("</B>", "")
             .Replace("<tt>", "").Replace("<TT>", "")
@@ -56,6 +55,9 @@ public class DRParseRaw
             .Replace("<font FACE=\"ARIAL,VERDANA,HELVETICA\"><font size=\"+7\">", "")
             .Replace("VISITS TO NEWSDESK", "<!-- COL3BOTTOM -->" + DRVariables.plug_doubleBreak + "VISITS TO NEWSDESK")
             .Replace("<a href=\"mailto:editor@newsdesk.example\">EMAIL: EDITOR@NEWSDESK.EXAMPLE</a>", "<a href=\"mailto:editor@newsdesk.example\">EMAIL: EDITOR@NEWSDESK.EXAMPLE</a><br><br><a href=\"" + DRVariables.url_dr_send_tips + "\">SEND NEWS TIPS TO NEWSDESK</a><br><br><a href=\"" + DRVariables.url_dr_search_archives + "\">SEARCH NEWSDESK</a>");
+        // Only the quote that closes such a div id turns double; any other single-quoted attribute
+        // that ends a tag keeps its quotes.
+        rawCleaned = new(Regex.Replace(rawCleaned.ToString(), "(<div id=\"[^\"'>]*)'>", "$1\">"));
 
         // Links whose whole text matches one of these, ignoring case, are dropped from the page.
         HashSet<string> removeTheseLinks = new()
@@ -202,8 +204,11 @@ public class DRParseRaw
                         var clonedItem = item.Clone(true);
                         clonedItem.TextContent = string.Empty;
                         clonedItem.AppendNodes(clonedItemParent);
-                        // Replace the i tag with the a tag
-                        item.ParentElement.Replace(clonedItem);
+                        // Replace the link with the rebuilt one, then the i tag with its children,
+                        // so any other links and text it holds stay
+                        var wrapper = item.ParentElement;
+                        item.Replace(clonedItem);
+                        wrapper.Replace(wrapper.ChildNodes.ToArray());
                     }
                 }
             } 
@@ -230,8 +235,11 @@ public class DRParseRaw
                         var clonedItem = item.Clone(true);
                         clonedItem.TextContent = string.Empty;
                         clonedItem.AppendNodes(clonedItemParent);
-                        // Replace the font tag with the a tag
-                        item.ParentElement.Replace(clonedItem);
+                        // Replace the link with the rebuilt one, then the font tag with its children,
+                        // so any other links and text it holds stay
+                        var wrapper = item.ParentElement;
+                        item.Replace(clonedItem);
+                        wrapper.Replace(wrapper.ChildNodes.ToArray());
                     }
                 }
             }
@@ -547,10 +555,10 @@ public class DRParseRaw
                     // If the "A" element has child elements, check if any of them are "IMG" elements
                     if (el.ChildElementCount > 0)
                     {
-                        // When several child images exist, the last one's src is kept.
+                        // When several child images with a src exist, the last one's src is kept.
                         foreach (var childEl in el.Children)
                         {
-                            if (childEl.NodeName.Equals("IMG"))
+                            if (childEl.NodeName.Equals("IMG") && childEl.HasAttribute("src"))
                             {
                                 hasIMG = true;
                                 srcValue = childEl.GetAttribute("src");

@@ -67,6 +67,8 @@ public partial class HeadlinesHomeViewModel : BaseViewModel
 
     if(!CheckingInternet())
     {
+      // No fetch starts, so the pull's spinner stops here. While busy, the running fetch stops it.
+      IsRefreshing = false;
       return new HttpResponseMessage(HttpStatusCode.Ambiguous);
     }
 
@@ -326,7 +328,7 @@ public partial class HeadlinesHomeViewModel : BaseViewModel
       catch (Exception ex)
       {
         Console.WriteLine($"<<< Error is in MergeNewHeadlinesIntoExistingHeadlinesAsync();\n: {ex.Message} {ex.StackTrace} >>>");
-        return;
+        throw;
       }
       finally
       {

@@ -63,10 +63,10 @@ public partial class NotificationsViewModel : BaseViewModel
           tempNotificationsList.Add(new DR_Urgent { textFormatted = fs, href = v.Href });
           string sublabel = "";
           var ts = TimeSpan.FromMinutes(v.MinutesAgo);
-          // 95 minutes gives "1h 35m"; 60 or fewer show minutes only, e.g. "60m".
+          // 95 minutes gives "1h 35m" and 1500 "25h 0m"; 60 or fewer show minutes only, e.g. "60m".
           if (v.MinutesAgo > 60)
           {
-            sublabel = $"{ts.Hours}h {ts.Minutes}m";
+            sublabel = $"{(int)ts.TotalHours}h {ts.Minutes}m";
           }
           else
           {
@@ -125,7 +125,7 @@ public partial class NotificationsViewModel : BaseViewModel
     cts.CancelAfter(duration);
     try
     {
-      HttpResponseMessage result = await Startup.ServiceProvider.GetService<DRFetchDR>().GetFromUrlAsync(uri.ToString());
+      HttpResponseMessage result = await Startup.ServiceProvider.GetService<DRFetchDR>().GetFromUrlAsync(uri.ToString(), cts.Token);
       if (result.IsSuccessStatusCode)
       {
         var response = await result.Content.ReadAsStringAsync();

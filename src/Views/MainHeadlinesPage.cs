@@ -48,13 +48,16 @@ public partial class MainHeadlinesPage : ContentPage, IPageWithTappableElements
         else
             Application.Current.UserAppTheme = AppTheme.Light;
 
-		// Reloads the headlines, and scrolls to the top only when the message asks for it. The
-		// reload call is not awaited, so the scroll can happen before new items arrive.
-		WeakReferenceMessenger.Default.Register<ReloadDR>(this, (sender, args) =>
+		// Reloads the headlines, and scrolls to the top only when the message asks for it, once
+		// the new items have arrived.
+		WeakReferenceMessenger.Default.Register<ReloadDR>(this, async (sender, args) =>
         {
-			(BindingContext as HeadlinesHomeViewModel).GetHeadlinesHomeAsync();
+			var reload = (BindingContext as HeadlinesHomeViewModel).GetHeadlinesHomeAsync();
 			if(args.bScrollTop)
+			{
+				await reload;
 				DRScrollTo.MainPageScrollTo(0);
+			}
         });
 
 		WeakReferenceMessenger.Default.Register<ScrollTo>(this, (sender, args) =>

@@ -68,7 +68,10 @@ public class HeadlinesTests(PhoneFixture fixture) : IClassFixture<PhoneFixture>
         fixture.Phone.Run("offline", "wait 0.1");
         try
         {
+            // A pull while offline stops its spinner.
+            headlines.IsRefreshing = true;
             Assert.Equal(HttpStatusCode.Ambiguous, (await headlines.GetHeadlinesHomeAsync()).StatusCode);
+            Assert.False(headlines.IsRefreshing);
         }
         finally
         {

@@ -26,9 +26,13 @@ public class ImageTests : IClassFixture<PhoneFixture>
         var saved = Enumerable.Range(0, 40).ToDictionary(i => $"https://img.example/{i}.png", i => new byte[] { (byte)i });
         File.WriteAllText(Path.Combine(FileSystem.CacheDirectory, DRVariables.fileName_image_cache), JsonConvert.SerializeObject(saved));
 
-        var cache = await new DRImageCacheFactory(new FakeServer(_ => new HttpResponseMessage(HttpStatusCode.NotFound))).CreateAsync();
+        var factory = new DRImageCacheFactory(new FakeServer(_ => new HttpResponseMessage(HttpStatusCode.NotFound)));
+        var loading = factory.CreateAsync();
+        // A second image asking while the file still loads gets the loaded cache too.
+        var cache = await factory.CreateAsync();
 
         Assert.Equal(32, cache.drImageCache.Count);
+        Assert.Same(await loading, cache);
         Assert.All(cache.drImageCache, entry => Assert.Equal(saved[entry.Key], entry.Value));
     }
 

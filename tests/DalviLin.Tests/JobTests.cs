@@ -97,8 +97,9 @@ public class JobTests
         Assert.Contains("SCROLL 0", phone.Run($"tap {Number(page, "button_columns_top.png")}", "wait 0.2"));
 
         fetches = FrontPageFetches();
-        Assert.Contains("SCROLL 0", phone.Run($"tap {Number(page, "button_reload.png")}", "wait 0.2"));
-        phone.WaitUntil(() => FrontPageFetches() == fetches + 1);
+        int shown = phone.Screen.Length;
+        phone.Run($"tap {Number(page, "button_reload.png")}");
+        phone.WaitUntil(() => FrontPageFetches() == fetches + 1 && phone.Screen[shown..].Contains("SCROLL 0"));
 
         phone.Run($"tap {Number(page, "button_notifications_off.png")}");
         Assert.StartsWith("== NotificationsPage", phone.ShowWhen("Urgent Headlines"));

@@ -45,7 +45,7 @@ public class ParseTests : IClassFixture<PhoneFixture>
     public void Parse_RemovesFormsAdDivsListedLinksAndTrackingImagesAndMakesImageUrlsAbsolute()
     {
         var items = Parse("""
-            <!-- top --><a href="https://n.example/keep">KEEP</a>
+            <!-- top --><a href="https://n.example/keep">KEEP</a><a href='https://n.example/single'>SINGLE</a>
             <form action="/search"><a href="https://n.example/form">IN A FORM</a></form>
             <div id='desk-ad-top'><a href="https://ads.example/a">IN AN AD</a></div>
             <a href="https://n.example/dns">Do Not Sell My Info</a><a href="https://n.example/rd">REFERENCE DESK</a>
@@ -55,7 +55,7 @@ public class ParseTests : IClassFixture<PhoneFixture>
             """).Select(Describe);
 
         Assert.Equal([
-            "§1 1 TOP", $"web web version {AdUnits.GetAdID("topAd")}", "KEEP https://n.example/keep 2",
+            "§1 1 TOP", $"web web version {AdUnits.GetAdID("topAd")}", "KEEP https://n.example/keep 2", "SINGLE https://n.example/single 2",
             $"img {Stands.SiteUrl}img/rooted.png", $"img {Stands.SiteUrl}img/relative.png", "img https://cdn.example/absolute.png",
             "text UNLINKED TEXT 2", $"Web Version {DRVariables.url_dr_home_noResponsive} 2", "----", "===="], items);
     }
@@ -83,6 +83,19 @@ public class ParseTests : IClassFixture<PhoneFixture>
     }
 
     [Fact]
+    public void Parse_PutsTheFontOrItalicOfAWrappedLinkInsideItAndKeepsTheWrappersOtherLinksAndText()
+    {
+        var items = Parse("""
+            <font color="red"><a href="https://n.example/a">A</a>AND<a href="https://n.example/b">B</a></font><i><a href="https://n.example/c">C</a></i>
+            """);
+
+        Assert.Equal(["A https://n.example/a 1", "text AND 1", "B https://n.example/b 1", "C https://n.example/c 1"],
+            items.Skip(1).Take(4).Select(Describe));
+        Assert.Equal(Colors.Red, ((DR_Headline)items[1]).textFormatted.Spans.Single().TextColor);
+        Assert.Equal(FontAttributes.Bold | FontAttributes.Italic, ((DR_Headline)items[4]).textFormatted.Spans.Single().FontAttributes);
+    }
+
+    [Fact]
     public void HtmlTools_ColourAndItalicSpansWithAtMostTwoBreaks()
     {
         var spans = HTMLTools.IElementToFormattedString(Html("""
@@ -107,5 +120,10 @@ public class ParseTests : IClassFixture<PhoneFixture>
         var document = BrowsingContext.New().OpenAsync(r => r.Content("<body><hr><br><hr><br><br><hr><p>text</p><hr></body>")).Result;
         HTMLTools.RemoveDuplicateHRTags(ref document);
         Assert.Equal("<br><br><br><hr><p>text</p><hr>", document.Body.InnerHtml);
+
+        // A rule that ends its container stays when the next one is in another.
+        document = BrowsingContext.New().OpenAsync(r => r.Content("<body><div><a>x</a><hr></div><p>text</p><hr></body>")).Result;
+        HTMLTools.RemoveDuplicateHRTags(ref document);
+        Assert.Equal("<div><a>x</a><hr></div><p>text</p><hr>", document.Body.InnerHtml);
     }
 }
