@@ -171,11 +171,11 @@ namespace DalviLin
                 {
                     // The source ToString starts with "Uri: ". Removing it leaves the bare URL to
                     // check.
-                    string getThisCAMLURL = ((CellCachedImage)o).Content.Source.ToString().Replace("Uri: ", "");
-                    bool bCAMsURLValid = DRUtilities.CheckURLValid(getThisCAMLURL);
-                    if (bCAMsURLValid)
+                    string getThisImageURL = ((CellCachedImage)o).Content.Source.ToString().Replace("Uri: ", "");
+                    bool bImageURLValid = DRUtilities.CheckURLValid(getThisImageURL);
+                    if (bImageURLValid)
                     {
-                        OpenHeadline(getThisCAMLURL);
+                        OpenHeadline(getThisImageURL);
 
                     }
                     else
@@ -587,13 +587,13 @@ namespace DalviLin
         /// </summary>
         public static Task Granite3PageView()
         {
-            Uri eproofUri = new Uri("https://www.newsapp.example/204.png");
+            Uri granite3Uri = new Uri("https://www.newsapp.example/204.png");
             try
             {
                 using (HttpClient httpCli = new HttpClient())
                 {
-                    httpCli.BaseAddress = eproofUri;
-                    HttpResponseMessage message = httpCli.GetAsync(eproofUri).GetAwaiter().GetResult();
+                    httpCli.BaseAddress = granite3Uri;
+                    HttpResponseMessage message = httpCli.GetAsync(granite3Uri).GetAwaiter().GetResult();
                     System.Console.WriteLine($"############################################ Granite3PageView: {message.IsSuccessStatusCode}");
                 }
             }
@@ -607,13 +607,13 @@ namespace DalviLin
         /// </summary>
         public static Task EProofNotificationsCounter()
         {
-            Uri Uri = new Uri("https://archives.newsapp.example/dsp/drapp/services/urgentCounter.cfm");
+            Uri counterUri = new Uri("https://archives.newsapp.example/dsp/drapp/services/urgentCounter.cfm");
             try
             {
                 using (HttpClient httpCli = new HttpClient())
                 {
-                    httpCli.BaseAddress = Uri;
-                    httpCli.GetAsync(Uri).GetAwaiter().GetResult();
+                    httpCli.BaseAddress = counterUri;
+                    httpCli.GetAsync(counterUri).GetAwaiter().GetResult();
                 }
             }
             catch (Exception ex)

@@ -20,7 +20,7 @@ public static class DRVariables
     }
 
     public static readonly string url_dr_home = OnSite("https://www.newsdesk.example/");
-    public static readonly string url_dr_home_no_trainling_slash = url_dr_home.TrimEnd('/');
+    public static readonly string url_dr_home_no_trailing_slash = url_dr_home.TrimEnd('/');
     public static readonly string url_dr_home_noResponsive = OnSite("https://www.newsdesk.example/?responsive=off&os=webversion");
     public static readonly string url_dr_home_tablet = url_dr_home;
     public static readonly string url_dr_send_tips = OnSite("https://www.newsdesk.example/mobile_feedback.html");

@@ -28,14 +28,14 @@ public class DRImage : Microsoft.Maui.Controls.Image
 		: base()
 	{
 		// The handler loads from the cache whenever ImageUrl changes.
-		base.PropertyChanged += CustomImage_PropertyChanged;
+		base.PropertyChanged += DRImage_PropertyChanged;
 	}
 
 	~DRImage()
 	{
 		// Unsubscribing from its own event in the finalizer has no effect on collection, since the
 		// image holds the handler.
-		base.PropertyChanged -= CustomImage_PropertyChanged;
+		base.PropertyChanged -= DRImage_PropertyChanged;
 	}
 
 	public void NotifyPropertyChanged(string propertyName)
@@ -43,7 +43,7 @@ public class DRImage : Microsoft.Maui.Controls.Image
 		this.OnPropertyChanged(propertyName);
 	}
 
-	private async void CustomImage_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+	private async void DRImage_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 	{
 		if (e.PropertyName == "ImageUrl" && !string.IsNullOrEmpty(ImageUrl))
 		{

@@ -153,11 +153,11 @@ public class DRParseRaw
                     // Convert relative URLs to absolute URLs
                     if (!HTMLTools.IsAbsoluteUrl(element.GetAttribute("src")))
                     {
-                        var strARG_src = element.GetAttribute("src");
+                        var src = element.GetAttribute("src");
                         // A leading slash is joined to the home URL without its trailing slash,
                         // which avoids a double slash; other relative paths are appended to the
                         // home URL as it is.
-                        var imageUrl = strARG_src.StartsWith("/") ? DRVariables.url_dr_home_no_trainling_slash + strARG_src : DRVariables.url_dr_home + strARG_src;
+                        var imageUrl = src.StartsWith("/") ? DRVariables.url_dr_home_no_trailing_slash + src : DRVariables.url_dr_home + src;
                         Console.WriteLine($"<<< {imageUrl} >>>");
                         element.SetAttribute("src", imageUrl);
                     }
@@ -448,32 +448,32 @@ public class DRParseRaw
                             // rule, in right, center, left order, before that section's marker.
                             if (count.Equals(8))
                             {
-                                var WebVersion = document.CreateElement<IHtmlAnchorElement>();
-                                WebVersion.TextContent = DRVariables.header_column_right;
+                                var columnRightLink = document.CreateElement<IHtmlAnchorElement>();
+                                columnRightLink.TextContent = DRVariables.header_column_right;
                                 listHeadlinesHome.Add(
                                     new DR_Headline()
                                     {
-                                        textFormatted = HTMLTools.IElementToFormattedString((IElement)WebVersion, false),
+                                        textFormatted = HTMLTools.IElementToFormattedString(columnRightLink, false),
                                         href = "columnBottomRight",
                                         sectionNo = section
                                     });
 
-                                var WebVersion2 = document.CreateElement<IHtmlAnchorElement>();
-                                WebVersion2.TextContent = DRVariables.header_column_center;
+                                var columnCenterLink = document.CreateElement<IHtmlAnchorElement>();
+                                columnCenterLink.TextContent = DRVariables.header_column_center;
                                 listHeadlinesHome.Add(
                                     new DR_Headline()
                                     {
-                                        textFormatted = HTMLTools.IElementToFormattedString((IElement)WebVersion2, false),
+                                        textFormatted = HTMLTools.IElementToFormattedString(columnCenterLink, false),
                                         href = "columnBottomCenter",
                                         sectionNo = section
                                     });
 
-                                var WebVersion3 = document.CreateElement<IHtmlAnchorElement>();
-                                WebVersion3.TextContent = DRVariables.header_column_left;
+                                var columnLeftLink = document.CreateElement<IHtmlAnchorElement>();
+                                columnLeftLink.TextContent = DRVariables.header_column_left;
                                 listHeadlinesHome.Add(
                                     new DR_Headline()
                                     {
-                                        textFormatted = HTMLTools.IElementToFormattedString((IElement)WebVersion3, false),
+                                        textFormatted = HTMLTools.IElementToFormattedString(columnLeftLink, false),
                                         href = "columnBottomLeft",
                                         sectionNo = section
                                     });
@@ -488,12 +488,12 @@ public class DRParseRaw
             }
 
             // Create web version links
-            var WebVersion4 = document.CreateElement<IHtmlAnchorElement>();
-            WebVersion4.TextContent = "Web Version";
+            var webVersionLink = document.CreateElement<IHtmlAnchorElement>();
+            webVersionLink.TextContent = "Web Version";
             listHeadlinesHome.Add(
                 new DR_Headline()
                 {
-                    textFormatted = HTMLTools.IElementToFormattedString((IElement)WebVersion4, false),
+                    textFormatted = HTMLTools.IElementToFormattedString(webVersionLink, false),
                     href = DRVariables.url_dr_home_noResponsive,
                     sectionNo = section
                 });

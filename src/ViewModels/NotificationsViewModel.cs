@@ -16,7 +16,7 @@ public partial class NotificationsViewModel : BaseViewModel
   /// <summary>
   /// An exception from either feed is swallowed and leaves the previous list on screen.
   /// </summary>
-  public async Task LoadNotificatoins()
+  public async Task LoadNotifications()
   {
     IsBusy = true;
     try
@@ -130,10 +130,10 @@ public partial class NotificationsViewModel : BaseViewModel
       {
         var response = await result.Content.ReadAsStringAsync();
 
-        DRJson date = JsonSerializer.Deserialize<DRJson>(response);
-        List<UrgentData> urgents = new List<UrgentData>(date.DATA.Count);
+        DRJson drJson = JsonSerializer.Deserialize<DRJson>(response);
+        List<UrgentData> urgents = new List<UrgentData>(drJson.DATA.Count);
         // Entries deserialize as JsonElement, so each one is read through ToString and parsed.
-        foreach (List<object> item in date.DATA)
+        foreach (List<object> item in drJson.DATA)
         {
           // Row layout: 0 label, 1 href, 2 minutes, 3 highlighted; 4 and 5 are siren/banner for
           // urgents or width/height for ads. Unparsable values become 0 or false; a row with fewer

@@ -21,7 +21,7 @@ public partial class NotificationsPage : ContentPage, IPageWithTappableElements
     protected override async void OnAppearing()
     {
         base.OnAppearing();
-        await viewModel.LoadNotificatoins();
+        await viewModel.LoadNotifications();
     }
 
     /// <summary>
@@ -43,7 +43,7 @@ public partial class NotificationsPage : ContentPage, IPageWithTappableElements
 
     async void drMenuHome_Clicked(object sender, EventArgs e) => await Navigation.PopToRootAsync();
 
-    async void drMenuReload_Clicked(object sender, EventArgs e) => await viewModel.LoadNotificatoins();
+    async void drMenuReload_Clicked(object sender, EventArgs e) => await viewModel.LoadNotifications();
 
     async void drMenuSettings_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new SettingsPage());
 }

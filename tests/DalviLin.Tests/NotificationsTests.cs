@@ -30,7 +30,7 @@ public class NotificationsTests : IClassFixture<PhoneFixture>
     public async Task Load_KeepsTheListItHadWhenAFeedFails()
     {
         var notifications = new NotificationsViewModel();
-        await notifications.LoadNotificatoins();
+        await notifications.LoadNotifications();
         var loaded = notifications.NotificationsList.ToList();
         Assert.Equal(typeof(DR_URGENT_AD), loaded[0].GetType());
         Assert.Equal(4, loaded.OfType<DR_Urgent>().Count());
@@ -38,7 +38,7 @@ public class NotificationsTests : IClassFixture<PhoneFixture>
         Stands.StopSite();
         try
         {
-            await notifications.LoadNotificatoins();
+            await notifications.LoadNotifications();
         }
         finally
         {
