@@ -112,7 +112,7 @@ public class DRFetchDR
 	public async Task EProofPageView()
 	{
 		Uri eproofUri = EProofPageViewUri();
-		var ep = await GetFromUrlAsync(eproofUri.ToString());
+		await GetFromUrlAsync(eproofUri.ToString());
 	}
 
 	public static Uri EProofPageViewUri()
@@ -124,9 +124,7 @@ public class DRFetchDR
 			EProofID = Preferences.Get("eproofid", string.Empty);
 		else
 		{
-			Guid g = new Guid();
-			g = Guid.NewGuid();
-			EProofID = g.ToString();
+			EProofID = Guid.NewGuid().ToString();
 			Preferences.Set("eproofid", EProofID);
 		}
 
@@ -138,15 +136,13 @@ public class DRFetchDR
 		imageUrl.Append($"&rfr={HttpUtility.UrlEncode(DeviceInfo.Platform.ToString())}");
 		imageUrl.Append("&host=app.newsdesk.example");
 		// A fresh GUID on each call makes every ping URL distinct.
-		string sc = $"{Guid.NewGuid()}";
-		imageUrl.Append($"&sc={sc}");
+		imageUrl.Append($"&sc={Guid.NewGuid()}");
 
-		Uri eProofApiURI = new Uri(imageUrl.ToString());
-		return eProofApiURI;
+		return new Uri(imageUrl.ToString());
 	}
 
 	public async Task Granite3PageView()
 	{
-		var g = await GetFromUrlAsync(DRVariables.OnSite("https://www.newsdesk.example/204.png"));
+		await GetFromUrlAsync(DRVariables.OnSite("https://www.newsdesk.example/204.png"));
 	}
 }

@@ -120,7 +120,6 @@ public class DRImageCache
     {
         if (drImageCache.ContainsKey(ImageUrl))
         {
-            await Task.CompletedTask;
             return; // Image is already in cache
         }
 
@@ -179,44 +178,41 @@ public class DRImageCache
                         return;
                     }
 
-                    using (var stream = new MemoryStream())
+                    // Read the image data into a byte array
+                    var responseArray = await responseMessage.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+
+                    // Check the image size
+                    var imageSize = VelnoLio.ImageTools.ImageSize(responseArray);
+
+                    // Check if the image size is invalid
+                    if (imageSize.Width == -1 || imageSize.Height == -1)
                     {
-                        // Read the image data into a byte array
-                        var responseArray = await responseMessage.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                        return;
+                    }
 
-                        // Check the image size
-                        var imageSize = VelnoLio.ImageTools.ImageSize(responseArray);
+                    // Check for non-empty images that exceed the maximum dimensions
+                    if (responseArray.Length > 0 && (imageSize.Width > MaxWidth || imageSize.Height > MaxHeight))
+                    {
+                        // Resize the image to fit within the maximum dimensions
+                        var resizedImageData = await Task.Run(() => VelnoLio.ImageTools.ImageResize(responseArray, MaxWidth, MaxHeight));
 
-                        // Check if the image size is invalid
-                        if (imageSize.Width == -1 || imageSize.Height == -1)
+                        // Check if the image resize was successful
+                        if (resizedImageData == null)
                         {
+                            // A failed resize stores nothing rather than keeping the oversized
+                            // original.
                             return;
                         }
 
-                        // Check for non-empty images that exceed the maximum dimensions
-                        if (responseArray.Length > 0 && (imageSize.Width > MaxWidth || imageSize.Height > MaxHeight))
-                        {
-                            // Resize the image to fit within the maximum dimensions
-                            var resizedImageData = await Task.Run(() => VelnoLio.ImageTools.ImageResize(responseArray, MaxWidth, MaxHeight));
+                        // Use the resized image as the image data
+                        responseArray = resizedImageData;
+                    }
 
-                            // Check if the image resize was successful
-                            if (resizedImageData == null)
-                            {
-                                // A failed resize stores nothing rather than keeping the oversized
-                                // original.
-                                return;
-                            }
-
-                            // Use the resized image as the image data
-                            responseArray = resizedImageData;
-                        }
-
-                        // Add the image data to the cache using the imageUrl as the key
-                        if (drImageCache.TryAdd(imageUrl, responseArray))
-                        {
-                            // Update the UI if there are any images waiting for the cached image
-                            await UpdateDisplayWithCachedImage(imageUrl);
-                        }
+                    // Add the image data to the cache using the imageUrl as the key
+                    if (drImageCache.TryAdd(imageUrl, responseArray))
+                    {
+                        // Update the UI if there are any images waiting for the cached image
+                        await UpdateDisplayWithCachedImage(imageUrl);
                     }
                 }
             }

@@ -328,7 +328,7 @@ public class DRParseRaw
         // Remove div elements containing ads
         try
         {
-            foreach (var item in document.Body.DescendentsAndSelf<IHtmlDivElement>().Where(m => m.HasAttribute("id") == true && m.HasAttribute("id") == true && m.GetAttribute("id").Contains("-ad-")))
+            foreach (var item in document.Body.DescendentsAndSelf<IHtmlDivElement>().Where(m => m.HasAttribute("id") && m.GetAttribute("id").Contains("-ad-")))
             {
                 item.Remove();
             }
@@ -481,7 +481,7 @@ public class DRParseRaw
                                 listHeadlinesHome.Add(new DR_HR() { sectionNo = section });
                             }
 
-                            listHeadlinesHome.Add(new DR_SECTION() { text = $"{count.ToString()} {tmpComment.TextContent}", pos = count!, sectionNo = section });
+                            listHeadlinesHome.Add(new DR_SECTION() { text = $"{count} {tmpComment.TextContent}", pos = count, sectionNo = section });
                         }
                         break;
                 }
@@ -591,10 +591,9 @@ public class DRParseRaw
                     {
                         if (sectionPos == 3)
                         {
-                            FormattedString dr_formatedString = HTMLTools.IElementToFormattedString(el, true);
                             result = new DR_Headlines_Main()
                             {
-                                textFormatted = dr_formatedString,
+                                textFormatted = HTMLTools.IElementToFormattedString(el, true),
                                 href = el.HasAttribute("href") ? el.GetAttribute("href") : string.Empty,
                                 sectionNo = sectionPos
                             };
@@ -611,10 +610,9 @@ public class DRParseRaw
                         }
                         else
                         {
-                            FormattedString dr_formatedString = HTMLTools.IElementToFormattedString(el, false);
                             result = new DR_Headline()
                             {
-                                textFormatted = dr_formatedString,
+                                textFormatted = HTMLTools.IElementToFormattedString(el, false),
                                 href = el.HasAttribute("href") ? el.GetAttribute("href") : string.Empty,
                                 sectionNo = sectionPos
                             };

@@ -2,7 +2,6 @@ using DalviLin.Models;
 using System.Collections.ObjectModel;
 using System.Text.Json;
 using System.Net.Http;
-using System.Runtime.InteropServices.ObjectiveC;
 using CommunityToolkit.Mvvm.Input;
 using DalviLin.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -193,7 +192,7 @@ public partial class NotificationsViewModel : BaseViewModel
       default:
         if (Double.TryParse((string)inVal, out double numVal))
         {
-          retVal = (numVal == 0 ? false : true);
+          retVal = numVal != 0;
           return true;
         }
         else
