@@ -32,7 +32,7 @@ public partial class TabletFloatingMenu : ContentView
     {
         await MainThread.InvokeOnMainThreadAsync(async () =>
         {
-            // Disabled before awaiting the push so repeated taps can't open a second settings
+            // Disabled before awaiting the push so repeated taps can't open a second notifications
             // page; re-enabled once the push completes.
             drMenuNotifications.IsEnabled = false;
             await Navigation.PushAsync(new NotificationsPage(364d));

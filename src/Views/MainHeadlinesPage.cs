@@ -71,7 +71,7 @@ public partial class MainHeadlinesPage : ContentPage, IPageWithTappableElements
 			// If the timestamp key is missing, the default is now, the difference is zero and no
 			// scroll happens. The list goes back to the top only when at least 3 minutes have
 			// passed, for example 10:00 stored and 10:03 on resume.
-			DateTime oldDateTime = Preferences.Get("preference_ResumeReload_TimeStamp_Key", DateTime.Now);
+			DateTime oldDateTime = Preferences.Get(DRVariables.preference_ResumeReload_TimeStamp_Key, DateTime.Now);
 			if ((DateTime.Now - oldDateTime).TotalMinutes >= 3)
 				DRScrollTo.MainPageScrollTo(0);	
 		});
@@ -83,7 +83,7 @@ public partial class MainHeadlinesPage : ContentPage, IPageWithTappableElements
 		});
 
 		// subscribe notification when there are no notification settings.
-		if (string.IsNullOrEmpty(Preferences.Get("virginSwitch", string.Empty)))
+		if (string.IsNullOrEmpty(Preferences.Get(DRVariables.preference_virginSwitch, string.Empty)))
 		{
 			bool bSwitch_notifications_siren = Preferences.Get(DRVariables.switch_notifications_siren, false);
 			bool bSwitch_notifications_banner = Preferences.Get(DRVariables.switch_notifications_banner, false);

@@ -2,6 +2,7 @@
 // from its services, the window from IApplication.CreateWindow, then the window's Created and
 // Activated) and carries out the user's commands. Everything else runs through the app's classes.
 using System.Globalization;
+using DalviLin.Helpers;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Handlers;
 
@@ -43,8 +44,8 @@ public sealed class DeviceStandIn : IDisposable
 		DispatcherProvider.SetCurrent(ui);
 
 		// The platform's push registration gives the app a device token at its first start.
-		if (!Preferences.ContainsKey("deviceToken"))
-			Preferences.Set("deviceToken", Convert.ToHexString(Guid.NewGuid().ToByteArray()) + Convert.ToHexString(Guid.NewGuid().ToByteArray()));
+		if (!Preferences.ContainsKey(DRVariables.preference_deviceToken))
+			Preferences.Set(DRVariables.preference_deviceToken, Convert.ToHexString(Guid.NewGuid().ToByteArray()) + Convert.ToHexString(Guid.NewGuid().ToByteArray()));
 	}
 
 	/// <summary>
